@@ -120,7 +120,7 @@ namespace PdbConvertor.Core
                 byte[] a = td.spltext[krok];
                 Monitor.Exit(td.spltext);
                 
-                r = lz.encode(a);
+                r = LzCodec.encode(a);
                 Monitor.Enter(td.spltext);
                 td.spltext[krok] = r;
                 Monitor.Exit(td.spltext);
@@ -138,7 +138,7 @@ namespace PdbConvertor.Core
             int txtCnt;
             // With a single device and input under 819200 bytes the whole text goes as one batch;
             // otherwise it is cut into 245760-byte batches, the last taking the remainder.
-            if (PdbConvertor.Cuda.Kuda.Instance.PouzitychZarizeni == 1 && txt.Length < 4096 * 200)
+            if (PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni == 1 && txt.Length < 4096 * 200)
                 txtCnt = 1;
             else
                 txtCnt = (txtLen + BatchSize - 1) / BatchSize;
@@ -156,24 +156,24 @@ namespace PdbConvertor.Core
                 }
 
             }
-            List<List<List<byte[]>>> seskupenyByChunkyPodleZarizeni = new List<List<List<byte[]>>>(PdbConvertor.Cuda.Kuda.Instance.PouzitychZarizeni);
+            List<List<List<byte[]>>> seskupenyByChunkyPodleZarizeni = new List<List<List<byte[]>>>(PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni);
             int max = vsechnytexty.Count;
-            for (int j = 0; j < PdbConvertor.Cuda.Kuda.Instance.PouzitychZarizeni; j++)
+            for (int j = 0; j < PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni; j++)
             {
                 List<List<byte[]>> obsahuje = new List<List<byte[]>>();
                 seskupenyByChunkyPodleZarizeni.Add(obsahuje);
             }
-            for (int j = 0; j < PdbConvertor.Cuda.Kuda.Instance.PouzitychZarizeni; j++)
+            for (int j = 0; j < PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni; j++)
             {
-                PdbConvertor.Cuda.Kuda.Instance.injectJob(new PdbConvertor.Cuda.ThrStrCuda(vsechnytexty, seskupenyByChunkyPodleZarizeni[j], j, max));
+                PdbConvertor.Cuda.CudaSplitter.Instance.injectJob(new PdbConvertor.Cuda.ThrStrCuda(vsechnytexty, seskupenyByChunkyPodleZarizeni[j], j, max));
             }
-            PdbConvertor.Cuda.Kuda.Instance.cekejNaDokonceni();
+            PdbConvertor.Cuda.CudaSplitter.Instance.cekejNaDokonceni();
             // Results are interleaved by round: batch group i from device 0, then device 1, and so
             // on, so chunk order matches the input order; device 0 must hold at least as many
             // groups as any other device.
             for (int i = 0; i < seskupenyByChunkyPodleZarizeni[0].Count; i++)
             {
-                for (int j = 0; j < PdbConvertor.Cuda.Kuda.Instance.PouzitychZarizeni; j++)
+                for (int j = 0; j < PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni; j++)
                 {
                     if (i < seskupenyByChunkyPodleZarizeni[j].Count)
                     {
@@ -186,8 +186,8 @@ namespace PdbConvertor.Core
             }
             // A worker exception is read before cleanup and rethrown afterwards so device data is
             // cleared even on failure.
-            Exception vyjimka = PdbConvertor.Cuda.Kuda.Instance.workerVyjimka();
-            PdbConvertor.Cuda.Kuda.Instance.vycistiData();
+            Exception vyjimka = PdbConvertor.Cuda.CudaSplitter.Instance.workerVyjimka();
+            PdbConvertor.Cuda.CudaSplitter.Instance.vycistiData();
             if (vyjimka != null) throw vyjimka;
         }
         private void splitText(byte[] txt, List<byte[]> spltext, bool compressed)
@@ -222,7 +222,7 @@ namespace PdbConvertor.Core
 
                 if (doMT)
                 {
-                    fromtxt = lz.encode(fromtxt);
+                    fromtxt = LzCodec.encode(fromtxt);
                     doProgress();
                     setFbText("Busy - operation " + i + " of " + textLen);
 
@@ -286,7 +286,7 @@ namespace PdbConvertor.Core
                 if (useCuda)
                     splitTextCuda(b, lb);
                 else
-                    splitText(b, lb, true);
+                    splitText(b, lb, compressed);
             }
             // numrecords counts record 0 plus every text chunk, while numrecs counts text chunks
             // only; both are cast to ushort and wrap past 65535.
@@ -468,7 +468,7 @@ namespace PdbConvertor.Core
                         // Only version 2 is decoded as compressed; any other accepted version,
                         // including an unknown one the user chose not to force, is read as plain
                         // text.
-                        loaded = lz.decode(bytes, encoding);
+                        loaded = LzCodec.decode(bytes, encoding);
                     }
                     else
                         loaded = FastAsciiBytesToString.AsciiBytesToString(bytes, 0, bytes.Length, encoding);

@@ -145,7 +145,7 @@ namespace PdbConvertor.Cuda
             try
             {
                 cudad = new GASS.CUDA.CUDA(device, true);
-                cudad.LoadModule(Instance.kernel);
+                cudad.LoadModule(kernel);
                 precode = cudad.GetModuleFunction("precode"); //__attribute__((global, noinline)) void precode(char *co, const char *src, int srcsize)
 
             }
