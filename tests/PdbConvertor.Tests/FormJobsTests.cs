@@ -84,10 +84,16 @@ namespace PdbConvertor.Tests
             return File.ReadAllText(txt, cp1250);
         }
 
-        [Fact]
-        public void TxtToCompressedPdbAndBack()
+        /// <summary>
+        /// One thread compresses the records as it splits them; more threads share them out.
+        /// </summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void TxtToCompressedPdbAndBack(int vlakna)
         {
             openForm(null);
+            form.numericUpDownThreads.Value = vlakna;
             string text = czechText(20000);
             Assert.Equal(text, roundTrip(text, "pdb"));
             Assert.Contains("kniha.txt", form.labelStatus.Text);
