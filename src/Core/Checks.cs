@@ -33,7 +33,7 @@ namespace PdbConvertor.Core
             try
             {
                 string[] names = (string[])o;
-                return names;
+                return names ?? new string[] { };
             }
             catch (Exception)
             {

@@ -50,8 +50,7 @@ namespace PdbConvertor.Core
         {
             // 32 byte
             byte[] namea = br.ReadBytes(32);
-            // The name is decoded with the encoding given to the constructor, but writeBw encodes
-            // it through StringToBytesAsc.
+            // The name is decoded with the encoding given to the constructor, as writeBw encodes it.
             name = FastAsciiBytesToString.AsciiBytesToString(namea,0,32,encoding);
             // attributes: 2 byte,
             attributes = Swapper.sushort(br.ReadUInt16());
@@ -83,7 +82,7 @@ namespace PdbConvertor.Core
             // 32 byte
             byte[] named = new byte[32];
             for (int c = 0; c < 32; c++) named[c] = 0;
-            var name1 = FastAsciiBytesToString.StringToBytesAsc(name);
+            var name1 = FastAsciiBytesToString.StringToBytes(name, encoding);
             // Only the first 31 name bytes are copied, so byte 31 always stays zero and the name
             // field is always terminated, even when the name is longer.
             for (int c = 0; c < Math.Min(name1.Length, 31); c++) named[c] = (byte)name1[c];
@@ -169,17 +168,16 @@ namespace PdbConvertor.Core
 
         public DateTime convertDate(uint secs)
         {
-            DateTime d = new DateTime(1904, 1, 1, 12, 0, 0);
-            // Seconds are counted from noon on 1 Jan 1904, not midnight. A stored value of 86400
-            // reads back as noon on 2 Jan 1904, and the full uint range reaches about 136 years
-            // past that.
+            DateTime d = new DateTime(1904, 1, 1, 0, 0, 0);
+            // Seconds are counted from midnight on 1 Jan 1904. A stored value of 86400 reads back
+            // as midnight on 2 Jan 1904, and the full uint range reaches about 136 years past that.
             return d + new TimeSpan(TimeSpan.TicksPerSecond * secs);
         }
 
         public uint convertDate(DateTime d)
         {
-            DateTime c0 = new DateTime(1904, 1, 1, 12, 0, 0);
-            // A date before the noon epoch gives negative seconds, and the cast to uint does not
+            DateTime c0 = new DateTime(1904, 1, 1, 0, 0, 0);
+            // A date before the epoch gives negative seconds, and the cast to uint does not
             // yield a meaningful count for it. Fractions of a second are dropped, so a round trip
             // can lose up to a second.
             return (uint)(d - c0).TotalSeconds;

@@ -102,7 +102,8 @@ namespace PdbConvertor.Core
         /// </summary>
         public static byte[] encode(byte[] data)
         {
-            byte[] output = new byte[data.Length + 50];
+            // A byte escaped alone takes two bytes, the most that any input byte takes.
+            byte[] output = new byte[data.Length * 2];
             int outcnt = 0;
             int i = 0;
             int maxpos = 0;

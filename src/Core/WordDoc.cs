@@ -25,22 +25,25 @@ namespace PdbConvertor.Core
             StringBuilder sb = new StringBuilder();
             lock (workLock)
             {
-                WordprocessingDocument wordprocessingDocument =
-                WordprocessingDocument.Open(fileName, false);
-                // Each direct child of the body becomes one line, so table contents are flattened
-                // into a single line of text.
-                IEnumerable<OpenXmlElement> elem = wordprocessingDocument.MainDocumentPart.Document.Body.Elements();
-                int pocet = 0;
-                foreach (OpenXmlElement elem2 in elem)
+                // The document is closed even when reading it fails, so its file is not left open.
+                using (WordprocessingDocument wordprocessingDocument =
+                WordprocessingDocument.Open(fileName, false))
                 {
-                    sb.Append(elem2.InnerText + "\n");
-                    pocet += 1;
-                    // Progress ticks every 1000 elements to keep UI calls sparse on large
-                    // documents.
-                    if (doProgress && (pocet % 1000 == 0))
-                        Form1.instance.doProgress();
+                    // Each direct child of the body becomes one line, so table contents are
+                    // flattened into a single line of text.
+                    IEnumerable<OpenXmlElement> elem = wordprocessingDocument.MainDocumentPart.Document.Body.Elements();
+                    int pocet = 0;
+                    foreach (OpenXmlElement elem2 in elem)
+                    {
+                        sb.Append(elem2.InnerText + "\n");
+                        pocet += 1;
+                        // Progress ticks every 1000 elements to keep UI calls sparse on large
+                        // documents.
+                        if (doProgress && (pocet % 1000 == 0))
+                            Form1.instance.doProgress();
+                    }
+                    wordprocessingDocument.Close();
                 }
-                wordprocessingDocument.Close();
             }
             return sb.ToString();
         }

@@ -142,6 +142,7 @@ namespace PdbConvertor.Cuda
             int device = (int)data;
             GASS.CUDA.CUDA cudad = null;
             CUfunction precode = new CUfunction();
+            Exception chybaZarizeni = null;
             try
             {
                 cudad = new GASS.CUDA.CUDA(device, true);
@@ -149,7 +150,7 @@ namespace PdbConvertor.Cuda
                 precode = cudad.GetModuleFunction("precode"); //__attribute__((global, noinline)) void precode(char *co, const char *src, int srcsize)
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { chybaZarizeni = ex; }
             // Each signal runs one job and then sets zaktivace; a null job ends the thread.
             while (aktivace[device].WaitOne())
             {
@@ -169,6 +170,9 @@ namespace PdbConvertor.Cuda
                     tstr.zakody.Add(splett);
                     try
                     {
+                        // A device that failed to start reports that failure for each job.
+                        if (chybaZarizeni != null)
+                            throw chybaZarizeni;
                         Instance.splitTextCudaDo(txt, splett, tstr.Step, cudad, ref precode);
                     }
                     catch(Exception ex)

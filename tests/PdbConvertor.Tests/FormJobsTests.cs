@@ -99,6 +99,20 @@ namespace PdbConvertor.Tests
             Assert.Contains("kniha.txt", form.labelStatus.Text);
         }
 
+        /// <summary>
+        /// Accented letters between plain ones, with nothing repeated, are each escaped alone.
+        /// </summary>
+        [Fact]
+        public void TxtWithSparseAccentsToCompressedPdbAndBack()
+        {
+            openForm(null);
+            form.numericUpDownThreads.Value = 1;
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < 200; i++)
+                sb.Append((char)('a' + i % 26)).Append("áčďéěíňóřšťúůýž"[i % 15]);
+            Assert.Equal(sb.ToString(), roundTrip(sb.ToString(), "pdb"));
+        }
+
         [Fact]
         public void TxtToUncompressedPdbAndBack()
         {
