@@ -10,8 +10,8 @@ using System.Reflection;
 namespace PdbConvertor.Cuda
 {
     /// <summary>
-    /// Work item for one GPU worker: the shared input blocks, the shared result list, the start
-    /// index and the end bound.
+    /// Work item for one GPU worker: the shared input blocks, the device's own result list, the
+    /// start index and the end bound.
     /// </summary>
     class ThrStrCuda
     {
@@ -47,9 +47,9 @@ namespace PdbConvertor.Cuda
         int m_zarizeni;
         public string statusNote;
 
-        System.Threading.Thread[] workri;
+        System.Threading.Thread[] workery;
         System.Threading.AutoResetEvent[] aktivace;
-        System.Threading.AutoResetEvent[] zaktivace;
+        System.Threading.AutoResetEvent[] dokonceni;
         ThrStrCuda[] struktury;
         Exception[] vyjimky;
         public int PouzitychZarizeni;
@@ -119,7 +119,7 @@ namespace PdbConvertor.Cuda
         public void cekejNaDokonceni()
         {
             for (int i = 0; i < PouzitychZarizeni; i++)
-                    zaktivace[i].WaitOne();
+                    dokonceni[i].WaitOne();
         }
 
         public void ukonciWorkery()
@@ -132,7 +132,7 @@ namespace PdbConvertor.Cuda
                     // Join can finish.
                     struktury[i] = null;
                     aktivace[i].Set();
-                    workri[i].Join();
+                    workery[i].Join();
                 }
             }
         }
@@ -151,7 +151,7 @@ namespace PdbConvertor.Cuda
 
             }
             catch (Exception ex) { chybaZarizeni = ex; }
-            // Each signal runs one job and then sets zaktivace; a null job ends the thread.
+            // Each signal runs one job and then sets dokonceni; a null job ends the thread.
             while (aktivace[device].WaitOne())
             {
                 ThrStrCuda tstr = struktury[device];
@@ -164,26 +164,26 @@ namespace PdbConvertor.Cuda
                     Monitor.Enter(tstr.blocks);
                     byte[] txt = tstr.blocks[i];
                     Monitor.Exit(tstr.blocks);
-                    List<byte[]> splett = new List<byte[]>();
-                    // Results are appended in completion order, so with several devices the list
-                    // order follows thread timing.
-                    tstr.zakody.Add(splett);
+                    List<byte[]> spltext = new List<byte[]>();
+                    // Each device appends only to its own list, one entry per batch in the order it
+                    // takes them.
+                    tstr.zakody.Add(spltext);
                     try
                     {
                         // A device that failed to start reports that failure for each job.
                         if (chybaZarizeni != null)
                             throw chybaZarizeni;
-                        Instance.splitTextCudaDo(txt, splett, tstr.Step, cudad, ref precode);
+                        Instance.splitTextCudaDo(txt, spltext, tstr.Step, cudad, ref precode);
                     }
                     catch(Exception ex)
                     {
                         vyjimky[device] = ex;
                         break;
                     }
-                    i += (int)Instance.PouzitychZarizeni;
+                    i += Instance.PouzitychZarizeni;
                     
                 }
-                zaktivace[device].Set();
+                dokonceni[device].Set();
             }
         }
 
@@ -215,16 +215,16 @@ namespace PdbConvertor.Cuda
                 {
    
                     aktivace = new AutoResetEvent[m_zarizeni];
-                    zaktivace = new AutoResetEvent[m_zarizeni];
-                    workri = new Thread[m_zarizeni];
+                    dokonceni = new AutoResetEvent[m_zarizeni];
+                    workery = new Thread[m_zarizeni];
                     struktury = new ThrStrCuda[m_zarizeni];
                     vyjimky = new Exception[m_zarizeni];
                     for (int i = 0; i < m_zarizeni; i++)
                     {
                         aktivace[i] = new AutoResetEvent(false);
-                        zaktivace[i] = new AutoResetEvent(false);
-                        workri[i] = new Thread(cudaWorker);
-                        workri[i].Start(i);
+                        dokonceni[i] = new AutoResetEvent(false);
+                        workery[i] = new Thread(cudaWorker);
+                        workery[i].Start(i);
                     }
                 }
             }
@@ -242,10 +242,8 @@ namespace PdbConvertor.Cuda
         /// The kernel marks back-references per position; the host then builds each 4096-byte block
         /// separately so blocks decode on their own.
         /// </summary>
-        public void splitTextCudaDo(byte[] txt, List<byte[]> spltext, int device, GASS.CUDA.CUDA cudad, ref CUfunction precode)
+        public void splitTextCudaDo(byte[] txt, List<byte[]> spltext, int device, GASS.CUDA.CUDA cuda, ref CUfunction precode)
         {
-            GASS.CUDA.CUDA cuda = cudad;
-
             int n = (txt.Length);
             int stepnum = (txt.Length + BlockSize - 1) / BlockSize;
             CUdeviceptr txtd = cuda.CopyHostToDevice(txt);
@@ -263,13 +261,13 @@ namespace PdbConvertor.Cuda
             for (uint i = 0; i < stepnum; i++)
             {
                 //compress...
-                byte[] zakod = new byte[4096 * 2];
+                byte[] zakod = new byte[BlockSize * 2];
                 uint zakodlen = 0;
-                uint maxpos = (i + 1) * 4096;
+                uint maxpos = (i + 1) * BlockSize;
                 uint cnt = 0;
-                while (cnt < (4096))
+                while (cnt < BlockSize)
                 {
-                    uint cc = (i * 4096) + cnt;
+                    uint cc = (i * BlockSize) + cnt;
                     if (cc >= txt.Length)
                         break;
                     if (bytecode[cc] != 0)
@@ -287,7 +285,7 @@ namespace PdbConvertor.Cuda
                     else if (txt[cc] == 0)
                     {
                         zakod[zakodlen] = 0;
-                        cnt = (uint)(cnt + 1);
+                        cnt = cnt + 1;
                         zakodlen += 1;
                     }
                     else if ((txt[cc] >= 128 && txt[cc] <= 191) || (txt[cc] >= 1 && txt[cc] <= 8) || (txt[cc] >= 0xc0 && txt[cc] <= 0xff))
