@@ -73,23 +73,23 @@ namespace PdbConvertor.Core
         List<RecordEntry> elist = new List<RecordEntry>();
         private Encoding encoding;
 
-        public PdbDoc(Form1 feedBack, int prcC, Encoding encoding)
+        public PdbDoc(Form1 feedBack, int processorCount, Encoding encoding)
         {
             this.encoding = encoding;
             h            = new Header(encoding);
             rlist        = new RecordList();
             r0           = new Rec0();
             feedBackForm = feedBack;
-            // A positive prcC overrides the detected core count; zero or negative keeps the
-            // machine's count.
+            // A positive processorCount overrides the detected core count; zero or negative keeps
+            // the machine's count.
             ProcessorCount = MaxProcessorCount;
-            if (prcC>0)
-                ProcessorCount = prcC;
+            if (processorCount>0)
+                ProcessorCount = processorCount;
 
         }
         private static object compressionLock = new object();
 
-        private static Mutex m = new Mutex();
+        private static Mutex cntrMutex = new Mutex();
         private static int cntr = 0;
         private struct ThrStr
         {
@@ -124,9 +124,9 @@ namespace PdbConvertor.Core
                 Monitor.Enter(td.spltext);
                 td.spltext[krok] = r;
                 Monitor.Exit(td.spltext);
-                m.WaitOne();
+                cntrMutex.WaitOne();
                 cntr++;
-                m.ReleaseMutex();
+                cntrMutex.ReleaseMutex();
                 krok += ProcessorCount;
 
             }
@@ -138,7 +138,7 @@ namespace PdbConvertor.Core
             int txtCnt;
             // With a single device and input under 819200 bytes the whole text goes as one batch;
             // otherwise it is cut into 245760-byte batches, the last taking the remainder.
-            if (PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni == 1 && txt.Length < 4096 * 200)
+            if (PdbConvertor.Cuda.CudaSplitter.Instance.PouzitychZarizeni == 1 && txt.Length < PdbConvertor.Cuda.CudaSplitter.MaxDataSize)
                 txtCnt = 1;
             else
                 txtCnt = (txtLen + BatchSize - 1) / BatchSize;
@@ -195,7 +195,7 @@ namespace PdbConvertor.Core
             // When compressing with fewer than two processors, chunks are compressed inline during
             // splitting; otherwise they are stored raw here and compressed by worker threads
             // below.
-            bool doMT = compressed && (ProcessorCount <2);
+            bool compressInline = compressed && (ProcessorCount <2);
             // Plain chunks are 2048 bytes, compressed ones 4096. The loop runs textLen+1 times, so
             // a length that is an exact multiple of N ends with an empty final chunk.
             int N = 2048;
@@ -207,20 +207,20 @@ namespace PdbConvertor.Core
             int textLen = txt.Length / N;
             int from = 0;
 
-            int _length;
+            int length;
 
 
             for (int i = 0; i <= textLen; i++)
             {
                 if (i == textLen)
-                    _length = txt.Length-from;
+                    length = txt.Length-from;
                 else
-                    _length = N;
+                    length = N;
 
-                byte[] fromtxt = new byte[_length];
-                Array.Copy(txt, from, fromtxt, 0, _length);
+                byte[] fromtxt = new byte[length];
+                Array.Copy(txt, from, fromtxt, 0, length);
 
-                if (doMT)
+                if (compressInline)
                 {
                     fromtxt = LzCodec.encode(fromtxt);
                     doProgress();
@@ -235,21 +235,21 @@ namespace PdbConvertor.Core
                 // cntr is static and shared, so it is reset per run; compressionLock in
                 // convertText keeps two documents from running this at once.
                 cntr = 0;
-                List<Thread> Threads = new List<Thread>(ProcessorCount);
+                List<Thread> threads = new List<Thread>(ProcessorCount);
                 int max = spltext.Count;
                 for (int c = 0; c < ProcessorCount; c++)
                 {
                     Thread t = new Thread(kodujParalelne);
-                    Threads.Add(t);
+                    threads.Add(t);
                     t.Start(new ThrStr(spltext, c, max));
                 }
                 // Joins poll every 500 ms so progress text keeps updating while workers run.
                 for (int t = 0; t < ProcessorCount; t++)
-                    while (!Threads[t].Join(500))
+                    while (!threads[t].Join(500))
                     {
-                        m.WaitOne();
+                        cntrMutex.WaitOne();
                         int a = cntr;
-                        m.ReleaseMutex();
+                        cntrMutex.ReleaseMutex();
 
                         setFbText("Busy - operation " + a + " of " + max);
                        
