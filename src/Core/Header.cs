@@ -49,9 +49,9 @@ namespace PdbConvertor.Core
         public void readFromBr(BinaryReader br)
         {
             // 32 byte
-            byte[] namea = br.ReadBytes(32);
+            byte[] nameBytes = br.ReadBytes(32);
             // The name is decoded with the encoding given to the constructor, as writeBw encodes it.
-            name = FastAsciiBytesToString.AsciiBytesToString(namea,0,32,encoding);
+            name = FastAsciiBytesToString.AsciiBytesToString(nameBytes,0,32,encoding);
             // attributes: 2 byte,
             attributes = Swapper.sushort(br.ReadUInt16());
             // version: 2 byte
@@ -80,13 +80,13 @@ namespace PdbConvertor.Core
         public void writeBw(BinaryWriter bw)
         {
             // 32 byte
-            byte[] named = new byte[32];
-            for (int c = 0; c < 32; c++) named[c] = 0;
-            var name1 = FastAsciiBytesToString.StringToBytes(name, encoding);
+            byte[] nameField = new byte[32];
+            for (int c = 0; c < 32; c++) nameField[c] = 0;
+            var nameBytes = FastAsciiBytesToString.StringToBytes(name, encoding);
             // Only the first 31 name bytes are copied, so byte 31 always stays zero and the name
             // field is always terminated, even when the name is longer.
-            for (int c = 0; c < Math.Min(name1.Length, 31); c++) named[c] = (byte)name1[c];
-            bw.Write(named, 0, 32);
+            for (int c = 0; c < Math.Min(nameBytes.Length, 31); c++) nameField[c] = nameBytes[c];
+            bw.Write(nameField, 0, 32);
             // attributes: 2 byte
             bw.Write(Swapper.sushort(attributes));
             // version: 2 byte
