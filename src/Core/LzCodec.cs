@@ -22,12 +22,12 @@ namespace PdbConvertor.Core
             {
                 if (data[i] == 0)
                 {
-                    output[outcnt] = (byte)0;
+                    output[outcnt] = 0;
                     outcnt += 1;
                 }
                 else if ((data[i] >= 0x09) && (data[i] <= 0x7f))
                 {
-                    output[outcnt] = (byte)data[i];
+                    output[outcnt] = data[i];
                     outcnt += 1;
                 }
                 else if ((data[i] >= 0x01) && (data[i] <= 0x08))
@@ -38,7 +38,7 @@ namespace PdbConvertor.Core
                     i++;
                     for (int j = 0; j < copycnt && i < data.Length; j++)
                     {
-                        output[outcnt] = (byte)data[i];
+                        output[outcnt] = data[i];
                         outcnt += 1;
                         i++;
                     }
@@ -56,16 +56,16 @@ namespace PdbConvertor.Core
                     {
                         // The 14 bits after the 0x80 marker split into an 11-bit distance and a
                         // 3-bit length; e.g. bytes 0x80 0x2A give distance 5 and length 2+3=5.
-                        l = ((uint)((uint)m << 5) | (uint)((uint)(data[i] >> 3) & 0x1f));
+                        l = ((uint)m << 5) | ((uint)(data[i] >> 3) & 0x1f);
                         int k = (int)(outcnt - l);
-                        int n = (int)((data[i] & 0x07) + 3);
+                        int n = (data[i] & 0x07) + 3;
                         if (k >= 0)
                         {
                             for (int j = 0; j < n; j++)
                             {
                                 // Copies byte by byte, so a distance shorter than the length
                                 // repeats bytes that were just written.
-                                output[outcnt] = (byte)(output[k + j]);
+                                output[outcnt] = output[k + j];
                                 outcnt += 1;
                             }
                         }
@@ -75,7 +75,7 @@ namespace PdbConvertor.Core
                             {
                                 // A distance reaching before the start of the output is filled
                                 // with '?' (63) rather than read out of range.
-                                output[outcnt] = (byte)(63);
+                                output[outcnt] = 63;
                                 outcnt += 1;
                             }
                         }
@@ -83,7 +83,7 @@ namespace PdbConvertor.Core
                 }
                 else if ((data[i] >= 0xc0) && (data[i] <= 0xff))
                 {
-                    output[outcnt] = (byte)32;
+                    output[outcnt] = 32;
                     outcnt += 1;
                     // Flipping the top bit of 0xC0-0xFF restores a character in 0x40-0x7F that
                     // followed a space.
@@ -91,7 +91,7 @@ namespace PdbConvertor.Core
                     outcnt += 1;
                 }
             }
-            output[outcnt] = (byte)0;
+            output[outcnt] = 0;
             // The output is cut at the first zero byte, so decoded zero bytes end the string.
             return FastAsciiBytesToString.AsciiBytesToString(output, 0, outcnt, encoding);
         }
@@ -163,7 +163,7 @@ namespace PdbConvertor.Core
                         outcnt += 1;
                         for (int j = 0; j < cnt; j++)
                         {
-                            output[outcnt] = (byte)data[i];
+                            output[outcnt] = data[i];
                             outcnt += 1;
                             i++;
                         }
@@ -204,7 +204,7 @@ namespace PdbConvertor.Core
                     // bytes.
                     byte byte1 = (byte)((((relpos >> 5) & 0x3f) | 0x80));
                     byte byte2 = (byte)((((relpos << 3) & 0xF8) | tlen));
-                    i = (int)(i + len);
+                    i = i + len;
                     output[outcnt] = byte1;
                     outcnt++;
                     output[outcnt] = byte2;

@@ -8,8 +8,7 @@ namespace PdbConvertor.Core
         /// </summary>
         public static ushort sushort (ushort u)
         {
-            int i = (int)u;
-            return (ushort)((i >> 8 & 255) | (i << 8 & 0xFF00));
+            return (ushort)((u >> 8 & 255) | (u << 8 & 0xFF00));
         }
 
         /// <summary>

@@ -276,7 +276,7 @@ namespace PdbConvertor.Cuda
                         // The kernel writes the two reference bytes in two halves of the buffer,
                         // the first byte at cc and the second at cc + n.
                         byte len = bytecode[cc + n];
-                        uint zlen = (byte)((((len) & 0x07) + 3));
+                        uint zlen = (uint)((len & 0x07) + 3);
                         zakod[zakodlen] = cod;
                         zakod[zakodlen + 1] = len;
                         zakodlen += 2;
